@@ -1,0 +1,10 @@
+namespace Setup
+{ 
+	/// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App
+    {
+
+    }
+}
