@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using CsvHelper;
 using CsvHelper.Configuration;
 using CsvHelper.TypeConversion;
@@ -21,23 +22,23 @@ namespace TorbeVan.DataConversionHelpers
     {
         public static void WriteToFile<T>(string savingFilepath, IEnumerable<T> collectionToWrite, string delimeter = ";", bool withHeaders = true, Encoding encoding = null, string dateTimeOutputFormat = null, string decimalOutputFormat = null) where T : class
         {
-            // The format is registered on the global TypeConverterOptionsFactory, so it stays in
-            // force for every later CsvHelper call in the process, not just this one.
+            // The format is registered on a cache that only this call's writer uses, so it does
+            // not carry over to later CsvHelper calls.
+            var typeConverterOptions = new TypeConverterOptionsCache();
             if (!string.IsNullOrEmpty(dateTimeOutputFormat))
             {
-                TypeConverterOptionsFactory.AddOptions<DateTime>(new TypeConverterOptions
+                typeConverterOptions.AddOptions<DateTime>(new TypeConverterOptions
                 {
-                    Format = dateTimeOutputFormat
+                    Formats = new[] { dateTimeOutputFormat }
                 });
             }
 
-            // Same process-wide registration as above: once set, the decimal format also applies
-            // to later reads and writes of decimals.
+            // Registered the same way as above, for this call's decimals only.
             if (!string.IsNullOrEmpty(decimalOutputFormat))
             {
-                TypeConverterOptionsFactory.AddOptions<decimal>(new TypeConverterOptions
+                typeConverterOptions.AddOptions<decimal>(new TypeConverterOptions
                 {
-                    Format = decimalOutputFormat
+                    Formats = new[] { decimalOutputFormat }
                 });
             }
 
@@ -51,25 +52,28 @@ namespace TorbeVan.DataConversionHelpers
                 {
                     // AutoMap builds the map from the public members of T; registering it makes
                     // the header and each record follow that one member order.
+                    csv.Configuration.TypeConverterOptionsCache = typeConverterOptions;
                     var map = csv.Configuration.AutoMap<T>();
                     csv.Configuration.RegisterClassMap(map);
 
                     csv.Configuration.HasHeaderRecord = withHeaders;
                     csv.Configuration.Delimiter = delimeter;
                     csv.Configuration.Delimiter = delimeter;
-                    csv.Configuration.Encoding = encoding;
+                    ((Configuration)csv.Configuration).Encoding = encoding;
 
                     // The header is written by hand, so only the HasHeaderRecord setting above
                     // governs the reader side and the written header comes from this call.
                     if (withHeaders)
                     {
                         csv.WriteHeader<T>();
+                        csv.NextRecord();
                     }
                     // Records are written one at a time, so a lazy sequence is enumerated only
                     // once while the file is open.
                     foreach (var record in collectionToWrite)
                     {
                         csv.WriteRecord(record);
+                        csv.NextRecord();
                     }
                 }
             }
@@ -77,15 +81,16 @@ namespace TorbeVan.DataConversionHelpers
 
         /// <summary>
         /// Same output as WriteToFile but returned as bytes; the decimal format option is not
-        /// offered here, so decimals use whatever options were registered earlier.
+        /// offered here, so decimals use the default format.
         /// </summary>
         public static byte[] WriteToMemory<T>(IEnumerable<T> collectionToWrite, string delimeter = ";", bool withHeaders = true, Encoding encoding = null, string dateTimeOutputFormat = null) where T : class
         {
+            var typeConverterOptions = new TypeConverterOptionsCache();
             if (!string.IsNullOrEmpty(dateTimeOutputFormat))
             {
-                TypeConverterOptionsFactory.AddOptions<DateTime>(new TypeConverterOptions
+                typeConverterOptions.AddOptions<DateTime>(new TypeConverterOptions
                 {
-                    Format = dateTimeOutputFormat
+                    Formats = new[] { dateTimeOutputFormat }
                 });
             }
 
@@ -96,16 +101,18 @@ namespace TorbeVan.DataConversionHelpers
             {
                 using (var csv = new CsvWriter(streamWriter))
                 {
+                    csv.Configuration.TypeConverterOptionsCache = typeConverterOptions;
                     var map = csv.Configuration.AutoMap<T>();
                     csv.Configuration.RegisterClassMap(map);
 
                     csv.Configuration.HasHeaderRecord = withHeaders;
                     csv.Configuration.Delimiter = delimeter;
-                    csv.Configuration.Encoding = encoding;
+                    ((Configuration)csv.Configuration).Encoding = encoding;
 
                     if (withHeaders)
                     {
                         csv.WriteHeader<T>();
+                        csv.NextRecord();
                     }
 
                     csv.WriteRecords(collectionToWrite);
@@ -136,6 +143,7 @@ namespace TorbeVan.DataConversionHelpers
                     csv.Configuration.Delimiter = delimeter;
 
                     csv.WriteHeader<T>();
+                    csv.NextRecord();
                 }
             }
         }
@@ -144,7 +152,7 @@ namespace TorbeVan.DataConversionHelpers
         /// TClassMap decides which members become columns and in what order; hasHeaders controls
         /// whether the header row from that map is written.
         /// </summary>
-        public static void WriteToFile<TOutType, TClassMap>(string savingFilepath, IEnumerable<TOutType> collectionToWrite, string delimeter = ";", bool hasHeaders = true) where TOutType : class where TClassMap : CsvClassMap
+        public static void WriteToFile<TOutType, TClassMap>(string savingFilepath, IEnumerable<TOutType> collectionToWrite, string delimeter = ";", bool hasHeaders = true) where TOutType : class where TClassMap : ClassMap
         {
             using (var streamWriter = new StreamWriter(savingFilepath))
             using (var csv = new CsvWriter(streamWriter))
@@ -158,10 +166,12 @@ namespace TorbeVan.DataConversionHelpers
                 if (hasHeaders)
                 {
                     csv.WriteHeader<TOutType>();// Write columns
+                    csv.NextRecord();
                 }
                 foreach (var record in collectionToWrite)
                 {
                     csv.WriteRecord(record);// Write row for each entry in query
+                    csv.NextRecord();
                 }
             }
         }
@@ -170,19 +180,21 @@ namespace TorbeVan.DataConversionHelpers
         /// Takes an existing class map instance instead of a type, so a map built at run time can
         /// be used.
         /// </summary>
-        public static void WriteToFile<TOutType>(string savingFilepath, IEnumerable<TOutType> collectionToWrite, CsvClassMap csvClassMap, string delimeter = ";", bool hasHeaders = true, string decimalOutputFormat = null) where TOutType : class
+        public static void WriteToFile<TOutType>(string savingFilepath, IEnumerable<TOutType> collectionToWrite, ClassMap csvClassMap, string delimeter = ";", bool hasHeaders = true, string decimalOutputFormat = null) where TOutType : class
         {
+            var typeConverterOptions = new TypeConverterOptionsCache();
             if (!string.IsNullOrEmpty(decimalOutputFormat))
             {
-                TypeConverterOptionsFactory.AddOptions<decimal>(new TypeConverterOptions
+                typeConverterOptions.AddOptions<decimal>(new TypeConverterOptions
                 {
-                    Format = decimalOutputFormat
+                    Formats = new[] { decimalOutputFormat }
                 });
             }
 
             using (var streamWriter = new StreamWriter(savingFilepath))
             using (var csv = new CsvWriter(streamWriter))
             {
+                csv.Configuration.TypeConverterOptionsCache = typeConverterOptions;
                 csv.Configuration.RegisterClassMap(csvClassMap);
                 csv.Configuration.HasHeaderRecord = hasHeaders;
                 csv.Configuration.Delimiter = delimeter;
@@ -190,10 +202,12 @@ namespace TorbeVan.DataConversionHelpers
                 if (hasHeaders)
                 {
                     csv.WriteHeader<TOutType>();// Write columns
+                    csv.NextRecord();
                 }
                 foreach (var record in collectionToWrite)
                 {
                     csv.WriteRecord(record);// Write row for each entry in query
+                    csv.NextRecord();
                 }
             }
         }
@@ -209,7 +223,7 @@ namespace TorbeVan.DataConversionHelpers
             var csvReader = new CsvReader(new StringReader(File.ReadAllText(url, encoding)));
 
             csvReader.Configuration.HasHeaderRecord = hasHeaders;
-            csvReader.Configuration.IgnoreHeaderWhiteSpace = true;
+            csvReader.Configuration.PrepareHeaderForMatch = h => isHeaderCaseSensetive ? Regex.Replace(h, @"\s", "") : Regex.Replace(h, @"\s", "").ToLower();
             csvReader.Configuration.Delimiter = delimeter;
             // With ignoreQuotes true by default, quote characters are kept as plain text and a
             // delimiter inside quotes still splits the field.
@@ -217,9 +231,7 @@ namespace TorbeVan.DataConversionHelpers
             csvReader.Configuration.Quote = quoteField;
             // When true, a record without a column that the map expects raises an error instead of
             // leaving the member at its default.
-            csvReader.Configuration.WillThrowOnMissingField = throwOnMissedField;
-
-            csvReader.Configuration.IsHeaderCaseSensitive = isHeaderCaseSensetive;
+            if (!throwOnMissedField) { csvReader.Configuration.HeaderValidated = null; csvReader.Configuration.MissingFieldFound = null; }
             // Invariant culture makes numbers and dates parse the same way on every machine, for
             // example "1.5" always reads as one and a half.
             csvReader.Configuration.CultureInfo = CultureInfo.InvariantCulture;
@@ -250,14 +262,12 @@ namespace TorbeVan.DataConversionHelpers
                 var csvReader = new CsvReader(streamReader);
 
                 csvReader.Configuration.HasHeaderRecord = hasHeaders;
-                csvReader.Configuration.IgnoreHeaderWhiteSpace = true;
+                csvReader.Configuration.PrepareHeaderForMatch = h => isHeaderCaseSensetive ? Regex.Replace(h, @"\s", "") : Regex.Replace(h, @"\s", "").ToLower();
                 csvReader.Configuration.Delimiter = delimeter;
 
                 csvReader.Configuration.IgnoreQuotes = ignoreQuotes;
                 csvReader.Configuration.Quote = quoteField;
-                csvReader.Configuration.WillThrowOnMissingField = throwOnMissedField;
-
-                csvReader.Configuration.IsHeaderCaseSensitive = isHeaderCaseSensetive;
+                if (!throwOnMissedField) { csvReader.Configuration.HeaderValidated = null; csvReader.Configuration.MissingFieldFound = null; }
                 csvReader.Configuration.CultureInfo = CultureInfo.InvariantCulture;
 
                 csvReader.Configuration.AutoMap<T>();
@@ -275,7 +285,7 @@ namespace TorbeVan.DataConversionHelpers
         /// Quotes are always ignored here, and the file is read with File.ReadAllText's default
         /// encoding detection.
         /// </summary>
-        public static IEnumerable<TOutType> ReadFromFileToMapping<TOutType, TClassMap>(string url, string delimeter = ";", bool hasHeaders = true, bool isHeaderCaseSensetive = true) where TClassMap : CsvClassMap
+        public static IEnumerable<TOutType> ReadFromFileToMapping<TOutType, TClassMap>(string url, string delimeter = ";", bool hasHeaders = true, bool isHeaderCaseSensetive = true) where TClassMap : ClassMap
         {
             var csv = new CsvReader(new StringReader(File.ReadAllText(url)))
             {
@@ -284,7 +294,7 @@ namespace TorbeVan.DataConversionHelpers
                     Delimiter = delimeter,
                     IgnoreQuotes = true,
                     HasHeaderRecord = hasHeaders,
-                    IsHeaderCaseSensitive = isHeaderCaseSensetive
+                    PrepareHeaderForMatch = h => isHeaderCaseSensetive ? h : h.ToLower()
                 }
             };
 
@@ -302,10 +312,12 @@ namespace TorbeVan.DataConversionHelpers
             csv.Configuration.Delimiter = delimeter;
             csv.Configuration.IgnoreQuotes = ignoreQuotes;
             csv.Configuration.HasHeaderRecord = hasHeaders;
-            csv.Configuration.IsHeaderCaseSensitive = isHeaderCaseSensetive;
+            csv.Configuration.PrepareHeaderForMatch = h => isHeaderCaseSensetive ? h : h.ToLower();
 
             var table = new DataTable();
             var headersRead = false;
+            if (hasHeaders && csv.Read())
+                csv.ReadHeader();
 
             while (csv.Read())
             {
@@ -315,7 +327,7 @@ namespace TorbeVan.DataConversionHelpers
                 {
                     if (hasHeaders)
                     {
-                        foreach (var header in csv.FieldHeaders)
+                        foreach (var header in csv.Context.HeaderRecord)
                         {
                             var value = (stripQuotes) ? header.Replace("\"", "") : header;
                             table.Columns.Add(value, typeof(string));
@@ -325,7 +337,7 @@ namespace TorbeVan.DataConversionHelpers
                     {
                         // Without a header the columns are named from one, e.g. a three-field row
                         // gives Column_1, Column_2, Column_3.
-                        for (var i = 0; i < csv.CurrentRecord.Length; i++)
+                        for (var i = 0; i < csv.Context.Record.Length; i++)
                         {
                             table.Columns.Add($"Column_{i + 1}", typeof(string));
                         }
@@ -337,9 +349,9 @@ namespace TorbeVan.DataConversionHelpers
                 // Stripping removes every double-quote character, including ones inside the field
                 // text, not just the surrounding pair.
                 if (stripQuotes)
-                    table.Rows.Add(csv.CurrentRecord.Select(s => s.Replace("\"", "")).ToArray());
+                    table.Rows.Add(csv.Context.Record.Select(s => s.Replace("\"", "")).ToArray());
                 else
-                    table.Rows.Add(csv.CurrentRecord);
+                    table.Rows.Add(csv.Context.Record);
             }
 
             return table;
@@ -356,10 +368,12 @@ namespace TorbeVan.DataConversionHelpers
             csv.Configuration.Delimiter = delimeter;
             csv.Configuration.IgnoreQuotes = ignoreQuotes;
             csv.Configuration.HasHeaderRecord = hasHeaders;
-            csv.Configuration.IsHeaderCaseSensitive = isHeaderCaseSensetive;
+            csv.Configuration.PrepareHeaderForMatch = h => isHeaderCaseSensetive ? h : h.ToLower();
 
             var table = new DataTable();
             var headersRead = false;
+            if (hasHeaders && csv.Read())
+                csv.ReadHeader();
 
             while (csv.Read())
             {
@@ -367,7 +381,7 @@ namespace TorbeVan.DataConversionHelpers
                 {
                     if (hasHeaders)
                     {
-                        foreach (var header in csv.FieldHeaders)
+                        foreach (var header in csv.Context.HeaderRecord)
                         {
                             var value = (stripQuotes) ? header.Replace("\"", "") : header;
                             table.Columns.Add(value, typeof(string));
@@ -375,7 +389,7 @@ namespace TorbeVan.DataConversionHelpers
                     }
                     else
                     {
-                        for (var i = 0; i < csv.CurrentRecord.Length; i++)
+                        for (var i = 0; i < csv.Context.Record.Length; i++)
                         {
                             table.Columns.Add($"Column_{i + 1}", typeof(string));
                         }
@@ -384,9 +398,9 @@ namespace TorbeVan.DataConversionHelpers
                 headersRead = true;
 
                 if (stripQuotes)
-                    table.Rows.Add(csv.CurrentRecord.Select(s => s.Replace("\"", "")).ToArray());
+                    table.Rows.Add(csv.Context.Record.Select(s => s.Replace("\"", "")).ToArray());
                 else
-                    table.Rows.Add(csv.CurrentRecord);
+                    table.Rows.Add(csv.Context.Record);
             }
 
             var arr = new JArray();
@@ -408,7 +422,7 @@ namespace TorbeVan.DataConversionHelpers
         /// <summary>
         /// ToList runs inside the using block so all rows are read before the stream is disposed.
         /// </summary>
-        public static IEnumerable<TOutType> ReadFromByteArrayToMapping<TOutType, TClassMap>(byte[] array, string delimeter = ";", bool hasHeaders = true, bool isHeaderCaseSensetive = true, Encoding encoding = null) where TClassMap : CsvClassMap
+        public static IEnumerable<TOutType> ReadFromByteArrayToMapping<TOutType, TClassMap>(byte[] array, string delimeter = ";", bool hasHeaders = true, bool isHeaderCaseSensetive = true, Encoding encoding = null) where TClassMap : ClassMap
         {
             encoding = encoding ?? Encoding.UTF8;
 
@@ -422,7 +436,7 @@ namespace TorbeVan.DataConversionHelpers
                         Delimiter = delimeter,
                         IgnoreQuotes = true,
                         HasHeaderRecord = hasHeaders,
-                        IsHeaderCaseSensitive = isHeaderCaseSensetive
+                        PrepareHeaderForMatch = h => isHeaderCaseSensetive ? h : h.ToLower()
                     }
                 };
 
@@ -486,7 +500,7 @@ namespace TorbeVan.DataConversionHelpers
         /// </summary>
         public static string JarrayStringToCsvString(string jarrayString, string delimeter = ";", bool withHeaders = false)
         {
-            var csvConfig = new CsvConfiguration {Delimiter = delimeter};
+            var csvConfig = new Configuration {Delimiter = delimeter};
 
             // One MemoryStream is shared: the writer fills it and the reader reads it back after
             // the position is reset.

@@ -45,8 +45,8 @@ namespace TorbeVan.DataConversionHelpers
             using (var xml = XmlWriter.Create(stream, xmlWriterSettings))
             {
                 xmlSerializer.Serialize(xml, toSerialize, xmlns);
-                // Read inside the using block before the XmlWriter is disposed, so the last
-                // element may still be buffered.
+                // Flushed first, so the text read here holds the whole document.
+                xml.Flush();
                 var output = stream.ToString();
                 if (!string.IsNullOrWhiteSpace(filePath))
                 {

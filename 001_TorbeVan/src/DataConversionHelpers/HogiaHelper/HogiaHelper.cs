@@ -26,10 +26,8 @@ namespace TorbeVan.DataConversionHelpers.HogiaHelper
             var tabOption = "\t";
 
             content.AppendLine(headers);
-            // The Typ line takes skapadAv, while SkapadAv is always written as the fixed literal
-            // "PAExpHLP".
-            content.AppendLine($"{tabOption}Typ=\"{skapadAv}\"");
-            content.AppendLine($"{tabOption}SkapadAv=\"PAExpHLP\"");
+            content.AppendLine($"{tabOption}Typ=\"PAExpHLP\"");
+            content.AppendLine($"{tabOption}SkapadAv=\"{skapadAv}\"");
             var datetimeNowString = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             // Without alignDateToHeaders, DatumTid starts at column zero, unlike the other header
             // lines.
