@@ -36,6 +36,7 @@ namespace Setup
 
         private void Current_Exit(object sender, ExitEventArgs e)
         {
+            SaveSettings();
         }
 
         private void SaveSettings()
@@ -46,6 +47,7 @@ namespace Setup
             var expire = Globals.ExpiryDate;
 
             string dataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\DaltaFen";
+            Directory.CreateDirectory(dataFolder);
             if (!File.Exists(dataFolder + "\\msql_appkey.json"))
             {
                 var appkeyconfig = new JObject()
@@ -89,6 +91,30 @@ namespace Setup
             licenceTB.Text = Globals.LicenceKey;
             expiresTB.Text = Globals.ExpiryDate.ToShortDateString();
 
+            string dataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) +
+                                "\\DaltaFen";
+
+            if (File.Exists(dataFolder + "\\msql_settings.json"))
+            {
+                var settings =
+                    JObject.Parse(
+                        File.ReadAllText(dataFolder +
+                                         "\\msql_settings.json"));
+
+                if (settings["log"] != null)
+                {
+                    if ((bool)settings["log"])
+                    {
+                        logging_cb.IsChecked = true;
+                    }
+                    else
+                    {
+                        logging_cb.IsChecked = false;
+                    }
+                }
+            }
+
+            // Saved after the logging setting is read back, so that setting is kept.
             SaveSettings();
 
             var services = ServiceController.GetServices();
@@ -127,9 +153,6 @@ namespace Setup
                 }
             }
 
-            string dataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) +
-                                "\\DaltaFen";
-
             if (File.Exists(dataFolder + "\\msql_appkey.json"))
             {
                 var appkey =
@@ -142,26 +165,6 @@ namespace Setup
                 if (appkeyvalue != "")
                 {
                     appkey_tb.Text = appkeyvalue;
-                }
-            }
-
-            if (File.Exists(dataFolder + "\\msql_settings.json"))
-            {
-                var settings =
-                    JObject.Parse(
-                        File.ReadAllText(dataFolder +
-                                         "\\msql_settings.json"));
-
-                if (settings["log"] != null)
-                {
-                    if ((bool)settings["log"])
-                    {
-                        logging_cb.IsChecked = true;
-                    }
-                    else
-                    {
-                        logging_cb.IsChecked = false;
-                    }
                 }
             }
         }
