@@ -58,7 +58,7 @@ namespace MSQL
                     }
                     catch(Exception ex)
                     {
-                        var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                        var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at Ping ", serializedMesg);
                         return new JObject
                         {
@@ -86,7 +86,7 @@ namespace MSQL
                     }
                     catch (Exception ex)
                     {
-                        var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                        var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at Read Conn string from file ", serializedMesg);
                         return new JObject
                         {
@@ -106,7 +106,7 @@ namespace MSQL
                     }
                     catch (Exception ex)
                     {
-                        var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                        var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at raw_auth ", serializedMesg);
                         return new JObject
                         {
@@ -129,7 +129,7 @@ namespace MSQL
                     }
                     catch (Exception ex)
                     {
-                        var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                        var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at Authenticate ", serializedMesg);
                         return new JObject
                         {
@@ -162,7 +162,7 @@ namespace MSQL
                         auth.Authenticate();
                         _auth.Clear();
                         _auth.Add(connstr, auth);
-                        var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                        var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at Select ", serializedMesg);
                         return new JObject
                         {
@@ -191,7 +191,7 @@ namespace MSQL
                         auth.Authenticate();
                         _auth.Clear();
                         _auth.Add(connstr, auth);
-                        var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                        var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at PostCommand", serializedMesg);
                         return new JObject
                         {
@@ -223,7 +223,7 @@ namespace MSQL
                         auth.Authenticate();
                         _auth.Clear();
                         _auth.Add(connstr, auth);
-                        var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                        var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at Insert ", serializedMesg);
                         return new JObject
                         {
@@ -255,7 +255,7 @@ namespace MSQL
                         auth.Authenticate();
                         _auth.Clear();
                         _auth.Add(connstr, auth);
-                        var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                        var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at Insert ", serializedMesg);
                         return new JObject
                         {
@@ -287,7 +287,7 @@ namespace MSQL
                         auth.Authenticate();
                         _auth.Clear();
                         _auth.Add(connstr, auth);
-                        var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                        var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at Insert ", serializedMesg);
                         return new JObject
                         {
@@ -317,7 +317,7 @@ namespace MSQL
                         auth.Authenticate();
                         _auth.Clear();
                         _auth.Add(connstr, auth);
-                        var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                        var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at PostCommand", serializedMesg);
                         return new JObject
                         {
@@ -347,7 +347,7 @@ namespace MSQL
                         auth.Authenticate();
                         _auth.Clear();
                         _auth.Add(connstr, auth);
-                        var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                        var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at PostMerge", serializedMesg);
                         return new JObject
                         {
@@ -377,7 +377,7 @@ namespace MSQL
                         auth.Authenticate();
                         _auth.Clear();
                         _auth.Add(connstr, auth);
-                        var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                        var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at PostComplexMerge", serializedMesg);
                         return new JObject
                         {
@@ -407,7 +407,7 @@ namespace MSQL
                         auth.Authenticate();
                         _auth.Clear();
                         _auth.Add(connstr, auth);
-                        var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                        var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at Execute ", serializedMesg);
                         return new JObject
                         {
@@ -420,7 +420,7 @@ namespace MSQL
             catch(Exception ex)
             {
                 DirectoryLogger.Log("Request Error ", "Request: " + requestName + "\n\n" + ex.ToString());
-                var serializedMesg = DaltaFen.Repositories.JsonObjectSerializerHelper.Serialize(ex);
+                var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                 DirectoryLogger.Log("Exception at MSQLRequests ", serializedMesg);
                 return new JObject
                 {

@@ -1,7 +1,7 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Data.SqlClient;
-using DaltaFen.Repositories;
+using TorbeVan.DataConversionHelpers;
 
 namespace MSQL.Repository
 {
