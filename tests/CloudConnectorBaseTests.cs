@@ -12,7 +12,7 @@ namespace Tests
     public class CloudConnectorBaseTests
     {
         [Fact]
-        public void LicenceHelper_SendsToConfiguredServerAndHandsBackRefusal()
+        public async Task LicenceHelper_SendsToConfiguredServerAndHandsBackRefusal()
         {
             using (var listener = new HttpListener())
             {
@@ -35,7 +35,7 @@ namespace Tests
                 });
 
                 var response = LicenceHelper.Update("a@b.se", "KEY1", LicenceHelper.ActionType.Release);
-                server.Wait(TimeSpan.FromSeconds(10));
+                await server;
 
                 Assert.Equal("/licence", path);
                 Assert.Equal("a@b.se", (string)received["email"]);
