@@ -20,6 +20,20 @@ namespace TorbeVan.DataConversionHelpers
     /// </summary>
     public static class MiledexCsvHelper
     {
+        /// <summary>
+        /// The header and member names are compared after this: lower-cased unless the match is
+        /// case sensitive, and with all white space taken out when ignoreWhiteSpace is set.
+        /// </summary>
+        private static Func<string, string> HeaderForMatch(bool isHeaderCaseSensetive, bool ignoreWhiteSpace = false)
+        {
+            return h =>
+            {
+                if (ignoreWhiteSpace)
+                    h = Regex.Replace(h, @"\s", "");
+                return isHeaderCaseSensetive ? h : h.ToLower();
+            };
+        }
+
         public static void WriteToFile<T>(string savingFilepath, IEnumerable<T> collectionToWrite, string delimeter = ";", bool withHeaders = true, Encoding encoding = null, string dateTimeOutputFormat = null, string decimalOutputFormat = null) where T : class
         {
             // The format is registered on a cache that only this call's writer uses, so it does
@@ -223,7 +237,7 @@ namespace TorbeVan.DataConversionHelpers
             var csvReader = new CsvReader(new StringReader(File.ReadAllText(url, encoding)));
 
             csvReader.Configuration.HasHeaderRecord = hasHeaders;
-            csvReader.Configuration.PrepareHeaderForMatch = h => isHeaderCaseSensetive ? Regex.Replace(h, @"\s", "") : Regex.Replace(h, @"\s", "").ToLower();
+            csvReader.Configuration.PrepareHeaderForMatch = HeaderForMatch(isHeaderCaseSensetive, ignoreWhiteSpace: true);
             csvReader.Configuration.Delimiter = delimeter;
             // With ignoreQuotes true by default, quote characters are kept as plain text and a
             // delimiter inside quotes still splits the field.
@@ -262,7 +276,7 @@ namespace TorbeVan.DataConversionHelpers
                 var csvReader = new CsvReader(streamReader);
 
                 csvReader.Configuration.HasHeaderRecord = hasHeaders;
-                csvReader.Configuration.PrepareHeaderForMatch = h => isHeaderCaseSensetive ? Regex.Replace(h, @"\s", "") : Regex.Replace(h, @"\s", "").ToLower();
+                csvReader.Configuration.PrepareHeaderForMatch = HeaderForMatch(isHeaderCaseSensetive, ignoreWhiteSpace: true);
                 csvReader.Configuration.Delimiter = delimeter;
 
                 csvReader.Configuration.IgnoreQuotes = ignoreQuotes;
@@ -294,7 +308,7 @@ namespace TorbeVan.DataConversionHelpers
                     Delimiter = delimeter,
                     IgnoreQuotes = true,
                     HasHeaderRecord = hasHeaders,
-                    PrepareHeaderForMatch = h => isHeaderCaseSensetive ? h : h.ToLower()
+                    PrepareHeaderForMatch = HeaderForMatch(isHeaderCaseSensetive)
                 }
             };
 
@@ -312,7 +326,7 @@ namespace TorbeVan.DataConversionHelpers
             csv.Configuration.Delimiter = delimeter;
             csv.Configuration.IgnoreQuotes = ignoreQuotes;
             csv.Configuration.HasHeaderRecord = hasHeaders;
-            csv.Configuration.PrepareHeaderForMatch = h => isHeaderCaseSensetive ? h : h.ToLower();
+            csv.Configuration.PrepareHeaderForMatch = HeaderForMatch(isHeaderCaseSensetive);
 
             var table = new DataTable();
             var headersRead = false;
@@ -368,7 +382,7 @@ namespace TorbeVan.DataConversionHelpers
             csv.Configuration.Delimiter = delimeter;
             csv.Configuration.IgnoreQuotes = ignoreQuotes;
             csv.Configuration.HasHeaderRecord = hasHeaders;
-            csv.Configuration.PrepareHeaderForMatch = h => isHeaderCaseSensetive ? h : h.ToLower();
+            csv.Configuration.PrepareHeaderForMatch = HeaderForMatch(isHeaderCaseSensetive);
 
             var table = new DataTable();
             var headersRead = false;
@@ -436,7 +450,7 @@ namespace TorbeVan.DataConversionHelpers
                         Delimiter = delimeter,
                         IgnoreQuotes = true,
                         HasHeaderRecord = hasHeaders,
-                        PrepareHeaderForMatch = h => isHeaderCaseSensetive ? h : h.ToLower()
+                        PrepareHeaderForMatch = HeaderForMatch(isHeaderCaseSensetive)
                     }
                 };
 
