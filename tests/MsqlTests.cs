@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -96,6 +97,8 @@ namespace Tests
             var wrong = JObject.Parse(Send(_sql, "authenticate", password: "wrong"));
             Assert.Contains("Login failed for user 'sa'.", (string)wrong["Error"]);
             Assert.Contains("Login failed", (string)JObject.Parse(Send(_sql, "raw_auth", password: "wrong"))["Error"]);
+            var parsed = new SqlConnectionStringBuilder(new AuthenticateRepository(_sql.Server, "shop", "sa=1", "Se;cret1").ConnString);
+            Assert.Equal(new[] { "sa=1", "Se;cret1" }, new[] { parsed.UserID, parsed.Password });
         }
 
         [Fact]

@@ -28,11 +28,11 @@ namespace MSQL.Repository
             Password = password;
             if(string.IsNullOrEmpty(db))
             {
-                ConnString = string.Format(_connStringServerOnlyTemplate, Server, User, Password);
+                ConnString = string.Format(_connStringServerOnlyTemplate, Quote(Server), Quote(User), Quote(Password));
             }
             else
             {
-                ConnString = string.Format(_connStringTemplate, Server, Database, User, Password);
+                ConnString = string.Format(_connStringTemplate, Quote(Server), Quote(Database), Quote(User), Quote(Password));
             }
             if(encrypt)
             {
@@ -42,6 +42,15 @@ namespace MSQL.Repository
             {
                 ConnString = ConnString.Replace("Connection Timeout=60", string.Format("Connection Timeout={0}", timeout));
             }
+        }
+
+        /// <summary>
+        /// Puts a value in double quotes, with any double quote in it doubled, so that a ";" or
+        /// "=" in it stays part of the value.
+        /// </summary>
+        private static string Quote(string value)
+        {
+            return "\"" + (value ?? "").Replace("\"", "\"\"") + "\"";
         }
 
         /// <summary>
