@@ -102,6 +102,19 @@ namespace Tests
         }
 
         [Fact]
+        public void Credentials_CheckedOnEveryRequest()
+        {
+            var query = new JObject { ["Query"] = "SELECT 1 AS One" };
+            Assert.True((bool)JObject.Parse(Send("authenticate"))["Result"]);
+            Assert.Contains("Login failed", (string)JObject.Parse(Send(_sql, "select", query, password: "wrong"))["Error"]);
+            Assert.Contains("Login failed", (string)JObject.Parse(Send(_sql, "restart", password: "wrong"))["Error"]);
+
+            var server = _sql.Server.Replace("localhost", "127.0.0.1");
+            var answers = Enumerable.Range(0, 8).AsParallel().WithDegreeOfParallelism(8).Select(i => Send(_sql, "select", query, server: server)).ToList();
+            Assert.All(answers, a => Assert.Equal(1, (int)JArray.Parse(a)[0]["One"]));
+        }
+
+        [Fact]
         public void Insert_WithAndWithoutAutoIncrement_ThenSelect()
         {
             var data = "[{\"Name\":\"Anna\",\"Score\":1.5,\"Active\":true,\"Born\":\"2020-01-31T13:05:00\"},{\"Id\":99,\"Name\":\"Olle\",\"Score\":null,\"Active\":false}]";

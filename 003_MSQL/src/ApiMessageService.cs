@@ -3,6 +3,7 @@ using CloudConnectorBase.Logger;
 using MSQL.Repository;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ServiceModel;
 
@@ -12,13 +13,13 @@ namespace MSQL
     public class ApiMessageService : IApiMessageService
     {
         #region global properties
-        private static Dictionary<string, AuthenticateRepository> _auth;
+        private static ConcurrentDictionary<string, AuthenticateRepository> _auth;
         #endregion
 
         #region ctor
         public ApiMessageService()
         {
-            if (_auth == null) _auth = new Dictionary<string, AuthenticateRepository>();
+            if (_auth == null) _auth = new ConcurrentDictionary<string, AuthenticateRepository>();
         }
 
         #endregion
@@ -33,6 +34,9 @@ namespace MSQL
             var parameters = (JObject)jo["Parameters"];
             if (requestName == "restart")
             {
+                // Only a caller whose credentials authenticate may restart the service.
+                var check = MSQLRequests("authenticate", creds, parameters);
+                if (JObject.Parse(check)["Result"]?.Value<bool>() != true) return check;
                 restart();
                 return "";
             }
@@ -70,7 +74,7 @@ namespace MSQL
                 var database = (string)creds["database"];
                 var username = (string)creds["username"];
                 var password = (string)creds["password"];
-                var connstr = server + '/' + database;
+                var connstr = server + '/' + database + '/' + username + '/' + password;
 
                 if (server.ToLower().Contains("connfile_"))
                 {
@@ -98,10 +102,10 @@ namespace MSQL
                 {
                     try
                     {
-                        if (_auth.ContainsKey(connstr)) _auth.Remove(connstr);
+                        if (_auth.ContainsKey(connstr)) _auth.TryRemove(connstr, out _);
                         var instance = new AuthenticateRepository(server, database, username, password, false, 60);
                         var result = instance.Authenticate();
-                        _auth.Add(connstr, instance);
+                        _auth[connstr] = instance;
                         return result.ToString();
                     }
                     catch (Exception ex)
@@ -118,10 +122,10 @@ namespace MSQL
                 {
                     try
                     {
-                        if (_auth.ContainsKey(connstr)) _auth.Remove(connstr);
+                        if (_auth.ContainsKey(connstr)) _auth.TryRemove(connstr, out _);
                         var instance = new AuthenticateRepository(server, database, username, password, false, 60);
                         var result = instance.Authenticate();
-                        _auth.Add(connstr, instance);
+                        _auth[connstr] = instance;
                         var response = new JObject();
                         response["Result"] = result;
                         if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + response.ToString());
@@ -147,7 +151,7 @@ namespace MSQL
                         {
                             var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                             auth.Authenticate();
-                            _auth.Add(connstr, auth);
+                            _auth[connstr] = auth;
                         }
                         var authenticate = _auth[connstr];
                         var query = (string)parameters["Query"];
@@ -160,8 +164,7 @@ namespace MSQL
                     {
                         var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                         auth.Authenticate();
-                        _auth.Clear();
-                        _auth.Add(connstr, auth);
+                        _auth[connstr] = auth;
                         var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at Select ", serializedMesg);
                         return new JObject
@@ -178,7 +181,7 @@ namespace MSQL
                         {
                             var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                             auth.Authenticate();
-                            _auth.Add(connstr, auth);
+                            _auth[connstr] = auth;
                         }
                         var query = (string)parameters["Query"];
                         var data = new TableRepository(_auth[connstr]).Select(query).ToString();
@@ -189,8 +192,7 @@ namespace MSQL
                     {
                         var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                         auth.Authenticate();
-                        _auth.Clear();
-                        _auth.Add(connstr, auth);
+                        _auth[connstr] = auth;
                         var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at PostCommand", serializedMesg);
                         return new JObject
@@ -209,7 +211,7 @@ namespace MSQL
                         {
                             var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                             auth.Authenticate();
-                            _auth.Add(connstr, auth);
+                            _auth[connstr] = auth;
                         }
                         var data = JArray.Parse((string)parameters["Data"]);
                         var tableName = (string)parameters["TableName"];
@@ -221,8 +223,7 @@ namespace MSQL
                     {
                         var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                         auth.Authenticate();
-                        _auth.Clear();
-                        _auth.Add(connstr, auth);
+                        _auth[connstr] = auth;
                         var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at Insert ", serializedMesg);
                         return new JObject
@@ -239,7 +240,7 @@ namespace MSQL
                         {
                             var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                             auth.Authenticate();
-                            _auth.Add(connstr, auth);
+                            _auth[connstr] = auth;
                         }
                         var data = JArray.Parse((string)parameters["Data"]);
                         var keyName = (string)parameters["KeyName"];
@@ -253,8 +254,7 @@ namespace MSQL
                     {
                         var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                         auth.Authenticate();
-                        _auth.Clear();
-                        _auth.Add(connstr, auth);
+                        _auth[connstr] = auth;
                         var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at Insert ", serializedMesg);
                         return new JObject
@@ -272,7 +272,7 @@ namespace MSQL
                         {
                             var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                             auth.Authenticate();
-                            _auth.Add(connstr, auth);
+                            _auth[connstr] = auth;
                         }
                         var data = JArray.Parse((string)parameters["Data"]);
                         var keyName = (string)parameters["KeyName"];
@@ -285,8 +285,7 @@ namespace MSQL
                     {
                         var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                         auth.Authenticate();
-                        _auth.Clear();
-                        _auth.Add(connstr, auth);
+                        _auth[connstr] = auth;
                         var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at Insert ", serializedMesg);
                         return new JObject
@@ -303,7 +302,7 @@ namespace MSQL
                         {
                             var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                             auth.Authenticate();
-                            _auth.Add(connstr, auth);
+                            _auth[connstr] = auth;
                         }
                         var query = (string)parameters["Command"];
                         var mesg = new TableRepository(_auth[connstr]).Execute(query).ToString();
@@ -315,8 +314,7 @@ namespace MSQL
                     {
                         var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                         auth.Authenticate();
-                        _auth.Clear();
-                        _auth.Add(connstr, auth);
+                        _auth[connstr] = auth;
                         var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at PostCommand", serializedMesg);
                         return new JObject
@@ -333,7 +331,7 @@ namespace MSQL
                         {
                             var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                             auth.Authenticate();
-                            _auth.Add(connstr, auth);
+                            _auth[connstr] = auth;
                         }
                         var dataObject = parameters;
                         var mesg = new TableRepository(_auth[connstr]).ExecuteMerge(dataObject).ToString();
@@ -345,8 +343,7 @@ namespace MSQL
                     {
                         var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                         auth.Authenticate();
-                        _auth.Clear();
-                        _auth.Add(connstr, auth);
+                        _auth[connstr] = auth;
                         var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at PostMerge", serializedMesg);
                         return new JObject
@@ -363,7 +360,7 @@ namespace MSQL
                         {
                             var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                             auth.Authenticate();
-                            _auth.Add(connstr, auth);
+                            _auth[connstr] = auth;
                         }
                         var dataObject = parameters;
                         var mesg = new TableRepository(_auth[connstr]).ExecuteComplexMerge(dataObject).ToString();
@@ -375,8 +372,7 @@ namespace MSQL
                     {
                         var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                         auth.Authenticate();
-                        _auth.Clear();
-                        _auth.Add(connstr, auth);
+                        _auth[connstr] = auth;
                         var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at PostComplexMerge", serializedMesg);
                         return new JObject
@@ -393,7 +389,7 @@ namespace MSQL
                         {
                             var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                             auth.Authenticate();
-                            _auth.Add(connstr, auth);
+                            _auth[connstr] = auth;
                         }
                         var query = (string)parameters["Command"];
                         var mesg = new TableRepository(_auth[connstr]).Execute(query).ToString();
@@ -405,8 +401,7 @@ namespace MSQL
                     {
                         var auth = new AuthenticateRepository(server, database, username, password, false, 60);
                         auth.Authenticate();
-                        _auth.Clear();
-                        _auth.Add(connstr, auth);
+                        _auth[connstr] = auth;
                         var serializedMesg = TorbeVan.DataConversionHelpers.JsonSerializerHelper.Serialize(ex);
                         DirectoryLogger.Log("Exception at Execute ", serializedMesg);
                         return new JObject
