@@ -75,6 +75,7 @@ namespace Tests
 
             var bytes = MiledexCsvHelper.WriteToMemory(Rows, ",");
             Assert.StartsWith("Id,Name,When" + Environment.NewLine + "1,Anna,", Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF'));
+            Assert.DoesNotContain("2020-01-31 13:05", Encoding.UTF8.GetString(bytes));
             Assert.Equal(2, MiledexCsvHelper.ReadFromByteArrayToObjects<Row>(bytes, ",").Last().Id);
 
             MiledexCsvHelper.WriteHeaders<Row>(path);
@@ -126,6 +127,8 @@ namespace Tests
             var outPath = Temp(".csv");
             MiledexCsvHelper.WriteToFileFromDataTable(outPath, table);
             Assert.Equal(new[] { "A;B", "1;x", "2;y" }, File.ReadAllLines(outPath));
+            MiledexCsvHelper.WriteToFileFromDataTable(outPath, table, withHeaders: false);
+            Assert.Equal(new[] { "B", "x", "y" }, File.ReadAllLines(outPath));
 
             var csv = MiledexCsvHelper.JarrayStringToCsvString("[{\"a\":\"x;y\",\"b\":null,\"c\":{\"d\":1},\"e\":\"2020-01-31T13:05:00\"}]", withHeaders: true);
             Assert.Equal("a;b;c;e" + Environment.NewLine + "x y;;;2020-01-31T13:05:00" + Environment.NewLine, csv);
@@ -156,9 +159,17 @@ namespace Tests
             Assert.Equal("Hej", MiledexXmlHelper.DeserializeXmlStringToObject<Doc>(xml).Title);
             Assert.Equal(Colour.Green, MiledexXmlHelper.DeserializeXmlFromPatch<Doc>(path).Colour);
 
+            var declared = doc.SerializeObjectToXmlString(path);
+            Assert.Equal("Hej", MiledexXmlHelper.DeserializeXmlFromPatch<Doc>(path).Title);
+            Assert.Equal(doc.Date, MiledexXmlHelper.DeserializeXmlStringToObject<Doc>(declared).Date);
+            var bareName = Path.GetFileName(Temp(".xml"));
+            doc.SerializeObjectToXmlString(bareName);
+            Assert.True(File.Exists(bareName));
+            File.Delete(bareName);
+
             var utf8 = MiledexXmlHelper.SerializeToXml<Doc>(doc, true, true);
-            Assert.DoesNotContain("<?xml", utf8);
-            Assert.Equal(doc.Date, MiledexXmlHelper.DeserializeXmlFromMemory<Doc>(Encoding.UTF8.GetBytes(utf8.TrimStart('\uFEFF'))).Date);
+            Assert.StartsWith("<Doc>", utf8, StringComparison.Ordinal);
+            Assert.Equal(doc.Date, MiledexXmlHelper.DeserializeXmlFromMemory<Doc>(Encoding.UTF8.GetBytes(utf8)).Date);
         }
 
         [Fact]

@@ -460,8 +460,8 @@ namespace TorbeVan.DataConversionHelpers
         }
 
         /// <summary>
-        /// withHeaders does not write a header row: when false it leaves out the first column of
-        /// every data row; the header line is driven by withColumnNames.
+        /// withHeaders does not write a header row: when false it leaves out the first column, in
+        /// the header line and in every data row; the header line is driven by withColumnNames.
         /// </summary>
         public static void WriteToFileFromDataTable(string savingFilepath, DataTable dataTable, string delimeter = ";", bool withHeaders = true, bool withColumnNames = true, bool wrapQuotes = false, Encoding encoding = null)
         {
@@ -481,6 +481,7 @@ namespace TorbeVan.DataConversionHelpers
                         // Write columns
                         foreach (DataColumn column in dataTable.Columns)
                         {
+                            if (!withHeaders && column.Ordinal == 0) continue;
                             // The second argument forces quotes around each field when wrapQuotes
                             // is true.
                             csv.WriteField(column.ColumnName, wrapQuotes);
@@ -495,8 +496,7 @@ namespace TorbeVan.DataConversionHelpers
 
                     foreach (DataRow dataRow in dataTable.Rows)
                     {
-                        // Starting at 1 drops column 0, so with withColumnNames true the header
-                        // line keeps one more field than each data row.
+                        // Starting at 1 drops column 0, as the header line above does.
                         for (var i = (withHeaders) ? 0 : 1; i < dataTable.Columns.Count; i++)
                         {
                             csv.WriteField(dataRow[i] == null ? "" : dataRow[i].ToString(), wrapQuotes);

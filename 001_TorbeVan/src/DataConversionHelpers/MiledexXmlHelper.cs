@@ -40,7 +40,7 @@ namespace TorbeVan.DataConversionHelpers
             };
 
             // A StringWriter reports UTF-16, so the declaration says utf-16 regardless of the
-            // encoding setting.
+            // encoding setting; a file with the declaration is written in UTF-16 to match it.
             using (var stream = new StringWriter())
             using (var xml = XmlWriter.Create(stream, xmlWriterSettings))
             {
@@ -50,12 +50,11 @@ namespace TorbeVan.DataConversionHelpers
                 var output = stream.ToString();
                 if (!string.IsNullOrWhiteSpace(filePath))
                 {
-                    var fileName = Path.GetFileName(filePath);
                     // When the folder does not exist the file is silently not written and only the
-                    // string is returned.
-                    if (Directory.Exists(filePath.Replace(fileName, string.Empty)))
+                    // string is returned. A bare file name is in the current folder.
+                    if (Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(filePath))))
                     {
-                        File.WriteAllText(filePath, output);
+                        File.WriteAllText(filePath, output, omitXmlDeclaration ? new UTF8Encoding(false) : stream.Encoding);
                     }
                 }
                 return output;
@@ -77,7 +76,7 @@ namespace TorbeVan.DataConversionHelpers
                 var settings = new XmlWriterSettings
                 {
                     CloseOutput = false,
-                    Encoding = Encoding.UTF8,
+                    Encoding = new UTF8Encoding(false),
                     OmitXmlDeclaration = omitXmlDeclaration,
                     Indent = true
                 };
@@ -95,8 +94,7 @@ namespace TorbeVan.DataConversionHelpers
                     serializer.Serialize(xtw, input, ns);
                 }
 
-                // The bytes are UTF-8, so they are decoded with UTF-8; a byte order mark, if
-                // written, stays at the start of the string.
+                // The bytes are UTF-8 without a byte order mark, so they are decoded with UTF-8.
                 return Encoding.UTF8.GetString(memStm.ToArray());
             }
         }
@@ -133,13 +131,12 @@ namespace TorbeVan.DataConversionHelpers
 
         public static T DeserializeXmlStringToObject<T>(string xml) where T : class
         {
-            // The string is encoded to UTF-8 before parsing, so a declaration naming another
-            // encoding may conflict with these bytes.
-            var ms = new MemoryStream(Encoding.UTF8.GetBytes(xml));
+            // The string is read as text, so the encoding that its declaration names is not used.
+            var text = new StringReader(xml);
             object obj;
 
             var xs = new XmlSerializer(typeof(T));
-            using (var reader = XmlReader.Create(ms))
+            using (var reader = XmlReader.Create(text))
             {
                 obj = xs.Deserialize(reader);
             }

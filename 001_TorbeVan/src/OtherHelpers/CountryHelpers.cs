@@ -14,6 +14,7 @@ namespace TorbeVan.OtherHelpers {
         /// table, in the order CreateCountries adds the entries.
         /// </summary>
         private static List<IsoCountry> _countries;
+        private static readonly object _countriesLock = new object();
         /// <summary>
         /// Returns every country that matches name, compared case-insensitively after trimming
         /// surrounding whitespace. Null, empty or whitespace-only input returns an empty array, not
@@ -24,9 +25,11 @@ namespace TorbeVan.OtherHelpers {
         /// </summary>
         public static IsoCountry[] GetCountryByName(string name = "") {
             // The table is built before any input is examined. Even a call with an empty name
-            // leaves the table populated.
-            if (_countries == null) {
-                CreateCountries();
+            // leaves the table populated. The lock keeps other threads out until it is whole.
+            lock (_countriesLock) {
+                if (_countries == null) {
+                    CreateCountries();
+                }
             }
             // This null/empty check must stay ahead of the "all" test below. That test calls
             // ToLower on name, which would throw a NullReferenceException on null.

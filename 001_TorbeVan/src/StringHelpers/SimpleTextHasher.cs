@@ -36,8 +36,8 @@ namespace TorbeVan.StringHelpers
             using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(secret.ToUpper())))
             {
                 // A 32-byte digest gives 44 Base64 characters ending in one "=", which becomes "_"
-                // here along with every "+".
-                return Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("+", "_").Replace("%", "_").Replace("=", "_").Replace("%","_");
+                // here along with every "+" and "/".
+                return Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("+", "_").Replace("/", "_").Replace("=", "_").Replace("%","_");
             }
         }
 
