@@ -152,6 +152,7 @@ namespace Setup
                     }
                 }
             }
+            foreach (var service in services) service.Dispose();
 
             if (File.Exists(dataFolder + "\\msql_appkey.json"))
             {
@@ -191,6 +192,8 @@ namespace Setup
 
                 CloudConnectorBase.Helpers.ServiceHelper.CheckStopService("MiledexMsqlServ");
 
+                // This page is left for good, so it no longer saves its settings on exit.
+                Application.Current.Exit -= Current_Exit;
                 var mainWindow = Window.GetWindow(this) as NavigationWindow;
                 mainWindow?.Navigate(new LoginPage());
             }
