@@ -28,7 +28,7 @@ namespace MSQL
         {
             var jo = JObject.Parse(mesg);
 
-            var d1 = (string)jo["ShortName"];
+            var shortName = (string)jo["ShortName"];
             var requestName = (string)jo["RequestName"];
             var creds = (JObject)jo["Credentials"];
             var parameters = (JObject)jo["Parameters"];
@@ -80,13 +80,13 @@ namespace MSQL
                 {
                     try
                     {
-                        var str = server.Replace("connfile_", "");
-                        var chkFile = System.IO.File.ReadAllText(ConnFilePath(str));
-                        var chkMesg = JObject.Parse(chkFile);
-                        server = (string)chkMesg["server"];
-                        database = (string)chkMesg["database"];
-                        username = (string)chkMesg["username"];
-                        password = (string)chkMesg["password"];
+                        var connFileName = server.Replace("connfile_", "");
+                        var connFileText = System.IO.File.ReadAllText(ConnFilePath(connFileName));
+                        var connFile = JObject.Parse(connFileText);
+                        server = (string)connFile["server"];
+                        database = (string)connFile["database"];
+                        username = (string)connFile["username"];
+                        password = (string)connFile["password"];
                     }
                     catch (Exception ex)
                     {

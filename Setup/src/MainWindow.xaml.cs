@@ -16,8 +16,8 @@ namespace Setup
         {
             InitializeComponent();
 
-            System.Security.Principal.WindowsPrincipal pricipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-            bool hasAdministrativeRight = pricipal.IsInRole(WindowsBuiltInRole.Administrator);
+            System.Security.Principal.WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+            bool hasAdministrativeRight = principal.IsInRole(WindowsBuiltInRole.Administrator);
 
             if (!hasAdministrativeRight)
             {

@@ -41,20 +41,20 @@ namespace TorbeVan.DataConversionHelpers
 
             // A StringWriter reports UTF-16, so the declaration says utf-16 regardless of the
             // encoding setting; a file with the declaration is written in UTF-16 to match it.
-            using (var stream = new StringWriter())
-            using (var xml = XmlWriter.Create(stream, xmlWriterSettings))
+            using (var stringWriter = new StringWriter())
+            using (var xml = XmlWriter.Create(stringWriter, xmlWriterSettings))
             {
                 xmlSerializer.Serialize(xml, toSerialize, xmlns);
                 // Flushed first, so the text read here holds the whole document.
                 xml.Flush();
-                var output = stream.ToString();
+                var output = stringWriter.ToString();
                 if (!string.IsNullOrWhiteSpace(filePath))
                 {
                     // When the folder does not exist the file is silently not written and only the
                     // string is returned. A bare file name is in the current folder.
                     if (Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(filePath))))
                     {
-                        File.WriteAllText(filePath, output, omitXmlDeclaration ? new UTF8Encoding(false) : stream.Encoding);
+                        File.WriteAllText(filePath, output, omitXmlDeclaration ? new UTF8Encoding(false) : stringWriter.Encoding);
                     }
                 }
                 return output;
