@@ -153,10 +153,9 @@ namespace MSQL
                             auth.Authenticate();
                             _auth[connstr] = auth;
                         }
-                        var authenticate = _auth[connstr];
                         var query = (string)parameters["Query"];
-                        var data = new TableRepository(authenticate).Select(query).ToString();
-                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + data.ToString());
+                        var data = new TableRepository(_auth[connstr]).Select(query).ToString();
+                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + data);
                         return data;
 
                     }
@@ -185,7 +184,7 @@ namespace MSQL
                         }
                         var query = (string)parameters["Query"];
                         var data = new TableRepository(_auth[connstr]).Select(query).ToString();
-                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + data.ToString());
+                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + data);
                         return data;
                     }
                     catch (Exception ex)
@@ -216,7 +215,7 @@ namespace MSQL
                         var data = JArray.Parse((string)parameters["Data"]);
                         var tableName = (string)parameters["TableName"];
                         var mesg = new TableRepository(_auth[connstr]).InsertWithoutKey(tableName, data).ToString();
-                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg.ToString());
+                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg);
                         return mesg;
                     }
                     catch (Exception ex)
@@ -247,7 +246,7 @@ namespace MSQL
                         var tableName = (string)parameters["TableName"];
                         var isAutoIncrement = (bool)parameters["AutoIncrement"];
                         var mesg = new TableRepository(_auth[connstr]).Insert(keyName, tableName, data, isAutoIncrement).ToString();
-                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg.ToString());
+                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg);
                         return mesg;
                     }
                     catch (Exception ex)
@@ -278,7 +277,7 @@ namespace MSQL
                         var keyName = (string)parameters["KeyName"];
                         var tableName = (string)parameters["TableName"];
                         var mesg = new TableRepository(_auth[connstr]).Update(keyName, tableName, data).ToString();
-                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg.ToString());
+                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg);
                         return mesg;
                     }
                     catch (Exception ex)
@@ -306,7 +305,7 @@ namespace MSQL
                         }
                         var query = (string)parameters["Command"];
                         var mesg = new TableRepository(_auth[connstr]).Execute(query).ToString();
-                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg.ToString());
+                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg);
                         return "[" + mesg + "]";
 
                     }
@@ -333,9 +332,8 @@ namespace MSQL
                             auth.Authenticate();
                             _auth[connstr] = auth;
                         }
-                        var dataObject = parameters;
-                        var mesg = new TableRepository(_auth[connstr]).ExecuteMerge(dataObject).ToString();
-                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg.ToString());
+                        var mesg = new TableRepository(_auth[connstr]).ExecuteMerge(parameters).ToString();
+                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg);
                         return mesg;
 
                     }
@@ -362,9 +360,8 @@ namespace MSQL
                             auth.Authenticate();
                             _auth[connstr] = auth;
                         }
-                        var dataObject = parameters;
-                        var mesg = new TableRepository(_auth[connstr]).ExecuteComplexMerge(dataObject).ToString();
-                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg.ToString());
+                        var mesg = new TableRepository(_auth[connstr]).ExecuteComplexMerge(parameters).ToString();
+                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg);
                         return mesg;
 
                     }
@@ -393,7 +390,7 @@ namespace MSQL
                         }
                         var query = (string)parameters["Command"];
                         var mesg = new TableRepository(_auth[connstr]).Execute(query).ToString();
-                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg.ToString());
+                        if (Globals.Log) DirectoryLogger.Log("Request Received ", "Request: " + requestName + "\n\n" + mesg);
                         return "[" + mesg + "]";
 
                     }

@@ -72,7 +72,6 @@ namespace TorbeVan.DataConversionHelpers
 
                     csv.Configuration.HasHeaderRecord = withHeaders;
                     csv.Configuration.Delimiter = delimeter;
-                    csv.Configuration.Delimiter = delimeter;
                     ((Configuration)csv.Configuration).Encoding = encoding;
 
                     // The header is written by hand, so only the HasHeaderRecord setting above
@@ -523,7 +522,7 @@ namespace TorbeVan.DataConversionHelpers
             using (var textWriter = new StreamWriter(memoryStream))
             using (var csvWriter = new CsvWriter(textWriter, csvConfig))
             {
-                var source = (JArray)JArray.Parse(jarrayString);
+                var source = JArray.Parse(jarrayString);
 
                 if (withHeaders && source.Count > 0)
                 {
@@ -567,7 +566,7 @@ namespace TorbeVan.DataConversionHelpers
                         {
                             // Dates are written as e.g. 2020-01-31T13:05:00, without offset or
                             // fractional seconds.
-                            csvWriter.WriteField((((DateTime)obj.Value).ToString("yyyy-MM-ddTHH:mm:ss")));
+                            csvWriter.WriteField(((DateTime)obj.Value).ToString("yyyy-MM-ddTHH:mm:ss"));
                         }
                         else
                         {

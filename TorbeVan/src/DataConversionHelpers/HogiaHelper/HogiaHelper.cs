@@ -96,7 +96,7 @@ namespace TorbeVan.DataConversionHelpers.HogiaHelper
                         var printedValue = "#" + value.ToString("yyyy-MM-dd") + "#";
                         // default(DateTime) is 0001-01-01, and it counts as empty. When it is
                         // forced out, it is written as "#0001-01-01#".
-                        if ((value == default(DateTime)))
+                        if (value == default(DateTime))
                         {
                             if (skipEmptyValues == false || (skipEmptyValues == true && alwaysIncludeProp))
                             {
@@ -114,16 +114,16 @@ namespace TorbeVan.DataConversionHelpers.HogiaHelper
                         var value = (int)employeePropertyValue;
                         // Zero counts as empty, so a real value of 0 is dropped unless skipping is
                         // off or the field is always included.
-                        if ((value == 0))
+                        if (value == 0)
                         {
                             if (skipEmptyValues == false || (skipEmptyValues == true && alwaysIncludeProp && value == 0))
                             {
-                                content.AppendLine($"{tabOption}{propName}={value.ToString()}");
+                                content.AppendLine($"{tabOption}{propName}={value}");
                             }
                         }
                         else
                         {
-                            content.AppendLine($"{tabOption}{propName}={value.ToString()}");
+                            content.AppendLine($"{tabOption}{propName}={value}");
                         }
                     }
 
@@ -138,7 +138,7 @@ namespace TorbeVan.DataConversionHelpers.HogiaHelper
 
                         // A decimal zero with scale, such as 0.00, also equals decimal.Zero and
                         // counts as empty.
-                        if ((value == decimal.Zero))
+                        if (value == decimal.Zero)
                         {
                             if (skipEmptyValues == false || (skipEmptyValues == true && alwaysIncludeProp && value == decimal.Zero))
                             {
